@@ -147,6 +147,7 @@ namespace WindowsFormsApplication1
         }
 
         string _filadrs;
+        public string filadrs { get { return _filadrs; } }
         static string _id;
        public string id { get { return _id; } }
         static string _pw;
@@ -291,6 +292,59 @@ namespace WindowsFormsApplication1
             //値を削除する
             key.DeleteValue(app, false);
             key.Close();
+        }
+    }
+    #endregion
+    #region Form1
+    class Form1 : Form
+    {
+        mailwork app = new mailwork();
+        TextBox idbx = new TextBox();
+        TextBox pwbx = new TextBox();
+        TextBox adbx = new TextBox();
+        ComboBox tmbx = new ComboBox();
+        ComboBox ppbx = new ComboBox();
+        ComboBox psbx = new ComboBox();
+
+        public Form1()
+        {
+            Text = "メール設定";
+            ClientSize = new Size(300, 225);
+            string[] lbs = { "ID", "パスワード", "アドレス", "確認間隔", "表示時間", "表示位置" };
+            Control[] cts = { idbx, pwbx, adbx, tmbx, ppbx, psbx };
+            for (int i = 0; i < cts.Length; i++)
+            {
+                Label lb = new Label();
+                lb.Text = lbs[i];
+                lb.SetBounds(10, 13 + i * 30, 80, 20);
+                cts[i].SetBounds(100, 10 + i * 30, 190, 20);
+                Controls.Add(lb);
+                Controls.Add(cts[i]);
+            }
+            pwbx.PasswordChar = '*';
+            tmbx.Items.AddRange(new object[] { "30秒", "1分", "5分", "10分" });
+            ppbx.Items.AddRange(new object[] { "5秒", "10秒", "30秒", "1分" });
+            psbx.Items.AddRange(new object[] { "右上", "左上" });
+            tmbx.DropDownStyle = ppbx.DropDownStyle = psbx.DropDownStyle = ComboBoxStyle.DropDownList;
+            tmbx.SelectedItem = "5分"; ppbx.SelectedItem = "10秒"; psbx.SelectedItem = "右上";
+            Button sv = new Button();
+            sv.Text = "保存";
+            sv.SetBounds(210, 190, 80, 25);
+            sv.Click += new EventHandler(save);
+            Controls.Add(sv);
+            if (app.flexist()) { app.idpwread(); idbx.Text = app.id; pwbx.Text = app.pw; adbx.Text = app.filadrs; }
+            if (app.saveexist())
+            {
+                app.readsett();
+                tmbx.SelectedItem = app.mailwatcst; ppbx.SelectedItem = app.poptimest;
+                psbx.SelectedItem = app.poplocat == null ? "左上" : app.poplocat;
+            }
+        }
+        void save(object sender, EventArgs e)
+        {
+            app.writidpw(idbx.Text, pwbx.Text, adbx.Text);
+            app.savefle((string)tmbx.SelectedItem, (string)ppbx.SelectedItem, (string)psbx.SelectedItem);
+            Close();
         }
     }
     #endregion
