@@ -4,6 +4,8 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace WindowsFormsApplication1
 {
@@ -50,15 +52,18 @@ namespace WindowsFormsApplication1
         public void idpwread() {
             try
             {
-                // The file holds one line "id,password,third field"; fewer than three fields
-                // throws and the error box is shown. On that path the reader is not closed.
+                // The file holds one line "id,password,third field", the password protected for
+                // the current user; fewer than three fields throws and the error box is shown.
                 StreamReader fil = new StreamReader(Application.StartupPath + _mailfle);
                 string vl = fil.ReadLine();
+                fil.Close();
                 string[] str = vl.Split(',');
                 _id = str[0];
                 _pw = str[1];
+                // A password saved in plain text by an earlier version is read as it is.
+                try { _pw = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(str[1]), null, DataProtectionScope.CurrentUser)); }
+                catch (FormatException) { } catch (CryptographicException) { }
                 _filadrs = str[2];
-                fil.Close();
             }
             catch (Exception fl) { MessageBox.Show("例外が発生しました。"+ Environment.NewLine+"アプリケーションの管理者にエラーの内容を連絡してください。"+fl.ToString()); }
         
@@ -68,7 +73,7 @@ namespace WindowsFormsApplication1
             try { StreamWriter iw = new StreamWriter(Application.StartupPath + _mailfle, false);
                 // Fields are joined with commas, so a comma inside any value would shift the
                 // fields when read back.
-                iw.WriteLine(idst + "," + pwst + "," + filst );
+                iw.WriteLine(idst + "," + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(pwst), null, DataProtectionScope.CurrentUser)) + "," + filst );
                 iw.Close();
             }
             catch (Exception ifid) { MessageBox.Show("例外が発生しました。" + Environment.NewLine
@@ -102,6 +107,7 @@ namespace WindowsFormsApplication1
                 // the indexing below throw, and an empty file gives a null line.
                 StreamReader red = new StreamReader(Application.StartupPath + TIME_FILE);
                 string nm = red.ReadLine();
+                red.Close();
                 string[] mem = nm.Split(',');
                 string dt = mem[0];
                 string pop = mem[1];
@@ -110,7 +116,6 @@ namespace WindowsFormsApplication1
                 // unchanged.
                 _mailwatcst = mem[0];
                 _poptimest = mem[1];
-                red.Close();
                 if (dt.Contains("分"))
                 {
                     dt = dt.Replace("分", "");
@@ -141,6 +146,7 @@ namespace WindowsFormsApplication1
                 // Only "右上" sets a position: top edge, pushed left from the screen width by
                 // fm.pointx. Any other value leaves _windw and _poplocat as they were.
                 if (pnt == "右上") { _poplocat = "右上"; _windw.Y = 0; _windw.X = wt - fm.pointx; }
+                fm.Dispose();
             }
             catch (Exception wrd) { MessageBox.Show("例外が発生しました。\r\nアプリケーションの管理者にエラーの内容を連絡してください。" + wrd.ToString()); }
         
@@ -200,12 +206,11 @@ namespace WindowsFormsApplication1
             // Throws if the settings file is missing; callers should check saveexist() first.
             StreamReader plock = new StreamReader(Application.StartupPath+app.time_file);
             string pck = plock.ReadLine();
-            string[] pk = pck.Split(',');
-            // Only "秒" is stripped here, so a popup time saved in minutes such as "1分" makes
-            // Convert.ToInt32 throw, and nothing here catches it.
-            string aaa = pk[1].Replace("秒", "");
-            _sec = Convert.ToInt32(aaa);
             plock.Close();
+            string[] pk = pck.Split(',');
+            // A popup time saved in minutes such as "1分" is turned into seconds.
+            string aaa = pk[1].Replace("秒", "");
+            _sec = aaa.Contains("分") ? Convert.ToInt32(aaa.Replace("分", "")) * 60 : Convert.ToInt32(aaa);
         }
         public int PopSeconds { get { return _sec; } }
     }              

@@ -44,6 +44,7 @@ public class Tests : IDisposable
             new[] { 1, 3, 5, 7, 9, 11 }.Select(i => f1.Controls[i].Text));
         f1.Controls[1].Text = "other";
         f1.Controls.OfType<Button>().Single().PerformClick();
+        Assert.DoesNotContain("secret", File.ReadAllText(path(app.mailfle)));
 
         mailwork rd = new mailwork();
         rd.idpwread();
@@ -63,6 +64,7 @@ public class Tests : IDisposable
         rd.readsett();
         Assert.Equal(Point.Empty, rd.windw);
         Assert.Equal(60000, rd.poptime);
+        Assert.Equal(60, new PopTimer().PopSeconds);
         Assert.Equal("左上", new Form1().Controls[11].Text);
     }
 
