@@ -142,7 +142,7 @@ namespace WindowsFormsApplication1
                     _poptime = Convert.ToInt32(pop) * 1000;
                 }
                 Form4 fm = new Form4();
-                int ht = Screen.GetBounds(fm).Height; int wt = Screen.GetBounds(fm).Width;
+                int wt = Screen.GetBounds(fm).Width;
                 // Only "右上" sets a position: top edge, pushed left from the screen width by
                 // fm.pointx. Any other value leaves _windw and _poplocat as they were.
                 if (pnt == "右上") { _poplocat = "右上"; _windw.Y = 0; _windw.X = wt - fm.pointx; }
@@ -170,13 +170,11 @@ namespace WindowsFormsApplication1
             {
                 // Reset first so a failed read below leaves the flag false.
                 _fom4 = false;
-                string _mailadr; string _mail;
+                string _mail;
                 StreamReader rd = new StreamReader(Application.StartupPath + MAILDATA);
                 string rdl = rd.ReadLine(); rd.Close();
                 string[] aal = rdl.Split(',');
-                _mailadr = aal[0];
                 _mail = aal[1];
-                rd.Close();
                 // The popup flag is raised only when the date differs from the stored one, so the
                 // same newest message never pops twice. The stored address is rewritten from
                 // _adres, which must be set before this call.
