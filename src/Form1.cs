@@ -202,13 +202,13 @@ namespace WindowsFormsApplication1
         mailwork app = new mailwork();
         public PopTimer() {
             // Throws if the settings file is missing; callers should check saveexist() first.
-            StreamReader plock = new StreamReader(Application.StartupPath+app.time_file);
-            string pck = plock.ReadLine();
-            plock.Close();
+            StreamReader prd = new StreamReader(Application.StartupPath+app.time_file);
+            string pck = prd.ReadLine();
+            prd.Close();
             string[] pk = pck.Split(',');
             // A popup time saved in minutes such as "1分" is turned into seconds.
-            string aaa = pk[1].Replace("秒", "");
-            _sec = aaa.Contains("分") ? Convert.ToInt32(aaa.Replace("分", "")) * 60 : Convert.ToInt32(aaa);
+            string pop = pk[1].Replace("秒", "");
+            _sec = pop.Contains("分") ? Convert.ToInt32(pop.Replace("分", "")) * 60 : Convert.ToInt32(pop);
         }
         public int PopSeconds { get { return _sec; } }
     }              
