@@ -164,26 +164,26 @@ namespace WindowsFormsApplication1
         string _mailwatcst; public string mailwatcst { get { return _mailwatcst; } }
         string _poptimest; public string poptimest { get { return _poptimest; } }
         string _poplocat; public string poplocat { get {return _poplocat; } }
-        bool _fom4; public bool ShowForm4 { get { return _fom4; } }
-        public void UpdateMailDate(string _dt) {
+        bool _showform4; public bool ShowForm4 { get { return _showform4; } }
+        public void UpdateMailDate(string dt) {
             try
             {
                 // Reset first so a failed read below leaves the flag false.
-                _fom4 = false;
-                string _mail;
+                _showform4 = false;
+                string olddt;
                 StreamReader rd = new StreamReader(Application.StartupPath + MAILDATA);
                 string rdl = rd.ReadLine(); rd.Close();
                 string[] aal = rdl.Split(',');
-                _mail = aal[1];
+                olddt = aal[1];
                 // The popup flag is raised only when the date differs from the stored one, so the
                 // same newest message never pops twice. The stored address is rewritten from
                 // _adres, which must be set before this call.
-                if (_mail != _dt)
+                if (olddt != dt)
                 {
                     StreamWriter wt = new StreamWriter(Application.StartupPath + MAILDATA, false);
-                    wt.WriteLine(_adres + "," + _dt);
+                    wt.WriteLine(_adres + "," + dt);
                     wt.Close();
-                    _fom4 = true;
+                    _showform4 = true;
                 }
             }
             catch (Exception mdt) { MessageBox.Show("例外が発生しました。\r\nアプリケーションの管理者にエラーの内容を連絡してください。" + mdt.ToString()); }
